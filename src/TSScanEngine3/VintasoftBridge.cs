@@ -176,13 +176,6 @@ namespace TSScanEngine3
                                     currentDevice.AcquiredImage.ChangeContrast(deviceSettings.Contrast);
                                 }
 
-                                outputFilePath = directoryForImages;
-                                // The name uses scannedCopiesCount, which only increases for JPEG.
-                                // Multi-page TIFF and PDF therefore keep appending to the same
-                                // file, while each JPEG page gets its own name: for example, the
-                                // first JPEG becomes Image01.jpg and the second Image02.jpg.
-                                filePath = System.IO.Path.Combine(outputFilePath, ("Image0" + scannedCopiesCount.ToString() + "." + deviceSettings.Format));
-
                                 DaldeRex.TWLog.Instance.Debug("Engine 3 -> ImageAcquired -> deviceSettings.Format: " + deviceSettings.Format + ", deviceSettings.DataSourceCompression: " + deviceSettings.DataSourceCompression, DaldeRex.LogLevel.INFO, true);
                                 // "Auto" picks the format from the image. Bitonal images go to
                                 // Group4 TIFF, and other images follow DataSourceCompression. If
@@ -292,6 +285,13 @@ namespace TSScanEngine3
                                     }
                                 }
 
+
+                                outputFilePath = directoryForImages;
+                                // The name uses scannedCopiesCount, which only increases for JPEG.
+                                // Multi-page TIFF and PDF therefore keep appending to the same
+                                // file, while each JPEG page gets its own name: for example, the
+                                // first JPEG becomes Image01.jpg and the second Image02.jpg.
+                                filePath = System.IO.Path.Combine(outputFilePath, ("Image0" + scannedCopiesCount.ToString() + "." + deviceSettings.Format));
 
                                 //Skip blank page 
                                 bool isBlank = false;

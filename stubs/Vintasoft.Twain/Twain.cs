@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using ImageMagick;
 
 namespace Vintasoft.Twain
@@ -94,6 +95,25 @@ namespace Vintasoft.Twain
 
     public class DeviceManager
     {
+        private const int RTLD_LAZY = 1, RTLD_DEEPBIND = 8;
+
+        [DllImport("libdl.so.2")]
+        private static extern IntPtr dlopen(string file, int mode);
+
+        /// <summary>
+        /// Mono loads native libraries into one global symbol scope, and Magick.NET's carries its
+        /// own cairo, fontconfig and glib. So GDI+, which Windows Forms draws with, loads first
+        /// and keeps the system's, then Magick.NET's library loads bound to its own.
+        /// </summary>
+        static DeviceManager()
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
+                return;
+            using (new Bitmap(1, 1)) { }
+            string native = "libMagick.Native-Q8-" + (RuntimeInformation.ProcessArchitecture == Architecture.Arm64 ? "arm64" : "x64") + ".dll.so";
+            dlopen(Path.Combine(Path.GetDirectoryName(typeof(DeviceManager).Assembly.Location), native), RTLD_LAZY | RTLD_DEEPBIND);
+        }
+
         public string ApplicationProductName { get; set; }
         public bool IsTwain2Compatible { get; set; }
         public DeviceManagerState State { get; private set; }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using DaldeRex;
 using ImageMagick;
 using Xunit;
@@ -19,6 +20,12 @@ namespace TSScanEngine_v3.Tests
         private static readonly string SamplePages = FindSamplePages();
         private readonly string config, temp;
         public readonly string Devices;
+
+        /// <summary>Native libraries load as the program loads them: see DeviceManager's static constructor.</summary>
+        static Workspace()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(Vintasoft.Twain.DeviceManager).TypeHandle);
+        }
 
         public Workspace()
         {
@@ -72,11 +79,10 @@ namespace TSScanEngine_v3.Tests
             }
         }
 
-        /// <summary>Points this process's profile, image folder and scanners at the workspace.</summary>
+        /// <summary>Points this process's profile and scanners at the workspace.</summary>
         public void UseInProcess()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            Environment.SetEnvironmentVariable("TMPDIR", temp);
             Environment.SetEnvironmentVariable("TWAIN_DEVICES", Devices);
         }
 
