@@ -147,9 +147,9 @@ namespace TSScanEngine3
                             TwainConsoleDemo.Functions.log(ex2.Message, "Set Page Size", currentDevice.Info.ProductName, this.PageSize.ToString());
                         }
                     }
-                    // 128 is treated as the device default, so only a non-default threshold in
-                    // black-and-white mode is pushed to the device.
-                    if (this.Color == PixelType.BW && this.Threshold != 128)
+                    // 128 is treated as the device default, so only a non-default threshold that
+                    // was set up, in black-and-white mode, is pushed to the device.
+                    if (this.ThresholdSetup && this.Color == PixelType.BW && this.Threshold != 128)
                     {
                         float[] array = null;
                         try

@@ -328,6 +328,7 @@ namespace TSScanEngine3
                                     status.IniWriteValue("status", "info", "0");
 
                                 }
+                                currentDevice.AcquiredImage.Dispose();
                                 imageAcquiringProgress = 0;
                                 break;
                             // The filename and copy count of the last page are reported, and the

@@ -442,12 +442,12 @@ namespace TwainConsoleDemo
             else if (pagesize == "A0") { return 19; }
             else if (pagesize == "A1") { return 20; }
             else if (pagesize == "A2") { return 21; }
-            else if (pagesize == "A3") { return 2; }
+            else if (pagesize == "A3") { return 11; }
             else if (pagesize == "A4") { return 1; }
             else if (pagesize == "A5") { return 5; }
             else if (pagesize == "A6") { return 13; }
-            else if (pagesize == "A7") { return 2; }
-            else if (pagesize == "A8") { return 2; }
+            else if (pagesize == "A7") { return 22; }
+            else if (pagesize == "A8") { return 23; }
             else if (pagesize == "BUSINESSCARD") { return 53; }
             else if (pagesize == "USSTATEMENT") { return 52; }
             else{ return 0;}

@@ -75,6 +75,11 @@ namespace Vintasoft.Twain
             image.Negate();
         }
 
+        public void Dispose()
+        {
+            image.Dispose();
+        }
+
         /// <summary>Saves as the settings say; with none, in the format of the path's extension.</summary>
         public void Save(string path, TwainImageEncoderSettings settings)
         {

@@ -51,6 +51,16 @@ namespace TSScanEngine_v3.Tests
         }
 
         [Theory]
+        [InlineData("A3")]
+        [InlineData("A7")]
+        [InlineData("A8")]
+        public void PageCodeIsTheTwainNumberOfTheSize(string size)
+        {
+            ScanOptions options = Options("size=" + size);
+            Assert.Equal((int)options.PSize, options.EZPageSize);
+        }
+
+        [Theory]
         [InlineData("JPG(in TIFF)", TiffCompression.Jpeg, PdfImageCompression.Jpeg)]
         [InlineData("LZW", TiffCompression.LZW, PdfImageCompression.LZW)]
         [InlineData("NONE", TiffCompression.None, PdfImageCompression.None)]
