@@ -64,17 +64,16 @@ namespace TSScanEngine3
             {
                 foreach (float num in device.GetSupportedHorizontalResolutions().GetAsFloatArray())
                 {
-                    float result = num;
-                    if (result == resolution)
+                    if (num == resolution)
                     {
                         flag = true;
                         break;
                     }
                     // This relies on the list being ascending. An unordered list could snap to a
                     // larger value before an exact match is reached.
-                    if (result > resolution)
+                    if (num > resolution)
                     {
-                        this.Resolution = (int)result;
+                        this.Resolution = (int)num;
                         flag = true;
                         break;
                     }
@@ -126,7 +125,7 @@ namespace TSScanEngine3
                 {
                     try
                     {
-                        currentDevice.Resolution = new Resolution((float)this.Resolution, (float)this.Resolution);
+                        currentDevice.Resolution = new Resolution(this.Resolution, this.Resolution);
                     }
                     catch (TwainException ex)
                     {
@@ -172,10 +171,9 @@ namespace TSScanEngine3
                         // Rescales the 0..255 preference onto the count of supported values. For
                         // example, 128 supported values with a Threshold of 200 gives 128/256*200
                         // = 100.
-                        float thres = (float)array.Length / 256f * (float)this.Threshold;
+                        float thres = array.Length / 256f * this.Threshold;
                         try
                         {
-                            float val = currentDevice.Threshold;
                             // A current threshold of exactly 0 leaves the device untouched.
                             if (currentDevice.Threshold != 0f)
                             {

@@ -163,7 +163,7 @@ namespace TSScanEngine3
                             case AcquireModalState.ImageAcquired:
                                 DaldeRex.TWLog.Instance.Debug("Engine 3 -> ImageAcquired", DaldeRex.LogLevel.INFO, true);
 
-                                object imageEncoderSettings = null;
+                                TwainImageEncoderSettings imageEncoderSettings = null;
 
                                 // Brightness and contrast are applied in software only when the
                                 // driver UI is hidden, auto brightness is off, and manual
@@ -324,7 +324,7 @@ namespace TSScanEngine3
                                     // The encoder settings come from the branches above. If no
                                     // branch matched (for example, an unknown Format), null is
                                     // passed here.
-                                    currentDevice.AcquiredImage.Save(filePath, (TwainImageEncoderSettings)imageEncoderSettings);
+                                    currentDevice.AcquiredImage.Save(filePath, imageEncoderSettings);
                                     status.IniWriteValue("status", "info", "0");
 
                                 }
@@ -408,11 +408,10 @@ namespace TSScanEngine3
 
         private void CurrentDevice_ImageAcquiringProgress(object sender, ImageAcquiringProgressEventArgs e)
         {
-            int progress = e.Progress;
             // Reports at most once per 5-point step and pumps messages so the UI stays responsive
             // during the modal acquire. For example, with the stored value at 10, progress 37
             // reports once and raises it to 15.
-            if (int.Parse(progress.ToString()) > imageAcquiringProgress)
+            if (e.Progress > imageAcquiringProgress)
             {
                 imageAcquiringProgress = imageAcquiringProgress + 5;
                 TwainConsoleDemo.Functions.ScanningUpdate(e.Progress.ToString());

@@ -62,9 +62,7 @@ namespace TSScanEngine_v3
                 ss.AutoCrop = options.AutoCrop;
                 ss.Brightness = options.Brightness;
                 ss.BrightnessSetup = options.brightnesssetup;
-                // Color and PSize are cast straight to the TWAIN enums, so the stored integers
-                // must match those enum values.
-                ss.Color = (Vintasoft.Twain.PixelType)options.Color;
+                ss.Color = options.Color;
                 ss.ColorSetup = options.colorsetup;
                 ss.Contrast = options.Contrast;
                 ss.ContrastSetup = options.contrastsetup;
@@ -77,7 +75,7 @@ namespace TSScanEngine_v3
                 ss.DuplexSetup = options.duplexsetup;
                 ss.Format = options.Format;
                 ss.Invert = options.Invert;
-                ss.PageSize = (Vintasoft.Twain.PageSize)options.PSize;
+                ss.PageSize = options.PSize;
                 ss.PaperSizeSetup = options.papersizesetup;
                 ss.RegionSetup = options.regionsetup;
                 ss.RegionSetupDriver = options.regionsetupdriver;

@@ -110,7 +110,6 @@ namespace TwainConsoleDemo
 
             _ScannerName = ini.IniReadValue("scanoptions", "scanner", "");
 
-            string size = ini.IniReadValue("scanoptions", "size", "");
             string quality = ini.IniReadValue("scanoptions", "quality", "");
             // Same reset pattern: a failed parse leaves 0, so the default of 60 is put back.
             Boolean qual = Int32.TryParse(quality, out _Quality);
@@ -172,16 +171,13 @@ namespace TwainConsoleDemo
             }
             
 
-            // Reads "size" again. The earlier read into 'size' is not used.
             string pagesize = ini.IniReadValue("scanoptions", "size", "");
 
             // ChechPagesize must run first. It sets _PSize from the enum names, then
             // EZChechPagesize maps the same text to a numeric page code. Both can set
             // papersizesetup.
             ChechPagesize(pagesize);
-            Int32 Sizepag = EZChechPagesize(pagesize);
-
-            _EZPageSize = Sizepag;
+            _EZPageSize = EZChechPagesize(pagesize);
             _RawPageSizeName = pagesize;
             string PDFcompression = ini.IniReadValue("scanoptions", "PDFCompression", "");
             _PDFcompression = PDFcompression;
