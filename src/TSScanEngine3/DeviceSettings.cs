@@ -94,9 +94,9 @@ namespace TSScanEngine3
             bool flag = false;
             try
             {
-                foreach (PageSize pageSize2 in device.GetSupportedPageSizes())
+                foreach (PageSize supportedPageSize in device.GetSupportedPageSizes())
                 {
-                    if (pageSize2 == pageSize)
+                    if (supportedPageSize == pageSize)
                     {
                         flag = true;
                         break;
@@ -140,10 +140,10 @@ namespace TSScanEngine3
                         {
                             currentDevice.PageSize = this.PageSize;
                         }
-                        catch (TwainException ex2)
+                        catch (TwainException ex)
                         {
 
-                            TwainConsoleDemo.Functions.log(ex2.Message, "Set Page Size", currentDevice.Info.ProductName, this.PageSize.ToString());
+                            TwainConsoleDemo.Functions.log(ex.Message, "Set Page Size", currentDevice.Info.ProductName, this.PageSize.ToString());
                         }
                     }
                     // 128 is treated as the device default, so only a non-default threshold that
@@ -210,9 +210,9 @@ namespace TSScanEngine3
                                 }
 
                             }
-                            catch (TwainException ex3)
+                            catch (TwainException ex)
                             {
-                                TwainConsoleDemo.Functions.log(ex3.Message, "Set Get Duplex", currentDevice.Info.ProductName, "");
+                                TwainConsoleDemo.Functions.log(ex.Message, "Set Get Duplex", currentDevice.Info.ProductName, "");
                             }
                         }
                         else
@@ -221,9 +221,9 @@ namespace TSScanEngine3
                             {
                                 currentDevice.DocumentFeeder.DuplexEnabled = false;
                             }
-                            catch (TwainException ex4)
+                            catch (TwainException ex)
                             {
-                                TwainConsoleDemo.Functions.log(ex4.Message, "Set False Duplex", currentDevice.Info.ProductName, "");
+                                TwainConsoleDemo.Functions.log(ex.Message, "Set False Duplex", currentDevice.Info.ProductName, "");
                             }
                         }
                         // ADF holds one of "Auto Detect", "Feeder" or "Flatbed", compared
@@ -243,9 +243,9 @@ namespace TSScanEngine3
                                     currentDevice.XferCount = -1;
                                 }
                             }
-                            catch (TwainException ex5)
+                            catch (TwainException ex)
                             {
-                                TwainConsoleDemo.Functions.log(ex5.Message, "Feeder Loaded", currentDevice.Info.ProductName, "");
+                                TwainConsoleDemo.Functions.log(ex.Message, "Feeder Loaded", currentDevice.Info.ProductName, "");
                             }
                         }
                         else if (this.ADF.Equals("Feeder"))
@@ -255,9 +255,9 @@ namespace TSScanEngine3
                                 currentDevice.DocumentFeeder.Enabled = true;
                                 currentDevice.XferCount = -1;
                             }
-                            catch (TwainException ex6)
+                            catch (TwainException ex)
                             {
-                                TwainConsoleDemo.Functions.log(ex6.Message, "Set Feeder Enabled", currentDevice.Info.ProductName, "");
+                                TwainConsoleDemo.Functions.log(ex.Message, "Set Feeder Enabled", currentDevice.Info.ProductName, "");
                             }
                         }
                         else if (this.ADF.Equals("Flatbed"))
@@ -266,9 +266,9 @@ namespace TSScanEngine3
                             {
                                 currentDevice.DocumentFeeder.Enabled = false;
                             }
-                            catch (TwainException ex7)
+                            catch (TwainException ex)
                             {
-                                TwainConsoleDemo.Functions.log(ex7.Message, "Set Feeder Enabled", currentDevice.Info.ProductName, "");
+                                TwainConsoleDemo.Functions.log(ex.Message, "Set Feeder Enabled", currentDevice.Info.ProductName, "");
                             }
                         }
                     }
@@ -282,9 +282,9 @@ namespace TSScanEngine3
                             {
                                 currentDevice.PixelType = this.Color;
                             }
-                            catch (TwainException ex8)
+                            catch (TwainException ex)
                             {
-                                TwainConsoleDemo.Functions.log(ex8.Message, "Set Color Mode", currentDevice.Info.ProductName, this.Color.ToString());
+                                TwainConsoleDemo.Functions.log(ex.Message, "Set Color Mode", currentDevice.Info.ProductName, this.Color.ToString());
                             }
                         }
                     }
@@ -294,9 +294,9 @@ namespace TSScanEngine3
                         {
                             currentDevice.PixelType = PixelType.RGB;
                         }
-                        catch (TwainException ex9)
+                        catch (TwainException ex)
                         {
-                            TwainConsoleDemo.Functions.log(ex9.Message, "Set Color Mode", currentDevice.Info.ProductName, this.Color.ToString());
+                            TwainConsoleDemo.Functions.log(ex.Message, "Set Color Mode", currentDevice.Info.ProductName, this.Color.ToString());
                         }
                     }
 
@@ -304,7 +304,7 @@ namespace TSScanEngine3
                     {
                         currentDevice.ShowIndicators = false;
                     }
-                    catch (TwainException ex10)
+                    catch (TwainException ex)
                     {
                     }
                 // RegionSetup and RegionSetupDriver are independent. If both are set, the
@@ -317,9 +317,9 @@ namespace TSScanEngine3
                         RectangleF scanRegion = this.GetScanRegion(layout);
                         currentDevice.ImageLayout.Set(scanRegion);
                     }
-                    catch (TwainException ex11)
+                    catch (TwainException ex)
                     {
-                        TwainConsoleDemo.Functions.log(ex11.Message, "Set Image Layout", currentDevice.Info.ProductName, "");
+                        TwainConsoleDemo.Functions.log(ex.Message, "Set Image Layout", currentDevice.Info.ProductName, "");
                     }
 
                 }
@@ -332,9 +332,9 @@ namespace TSScanEngine3
                         // GetScanRegionDriver for how right and bottom are placed.
                         currentDevice.ImageLayout.Set(scanRegionDriver.X, scanRegionDriver.Y, scanRegionDriver.Width, scanRegionDriver.Height);
                     }
-                    catch (TwainException ex12)
+                    catch (TwainException ex)
                     {
-                        TwainConsoleDemo.Functions.log(ex12.Message, "Set Image Layout", currentDevice.Info.ProductName, "");
+                        TwainConsoleDemo.Functions.log(ex.Message, "Set Image Layout", currentDevice.Info.ProductName, "");
                     }
 
                 }
@@ -347,9 +347,9 @@ namespace TSScanEngine3
             {
                 currentDevice.TransferMode = TransferMode.Native;
             }
-            catch (TwainException ex13)
+            catch (TwainException ex)
             {
-                TwainConsoleDemo.Functions.log(ex13.Message, "Set TransferMode", currentDevice.Info.ProductName, "");
+                TwainConsoleDemo.Functions.log(ex.Message, "Set TransferMode", currentDevice.Info.ProductName, "");
             }
         }
 

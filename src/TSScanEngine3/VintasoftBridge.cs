@@ -186,11 +186,11 @@ namespace TSScanEngine3
                                     if (currentDevice.AcquiredImage.ImageInfo.PixelType == PixelType.BlackAndWhite)
                                     {
                                         fileFormat = "tif";
-                                        TwainTiffEncoderSettings imageEncoderSettings1 = new TwainTiffEncoderSettings();
-                                        imageEncoderSettings1.TiffCompression = TiffCompression.Group4;
-                                        imageEncoderSettings1.JpegQuality = deviceSettings.JpegQuality;
-                                        imageEncoderSettings1.TiffMultiPage = true;
-                                        imageEncoderSettings = imageEncoderSettings1;
+                                        TwainTiffEncoderSettings tiffEncoderSettings = new TwainTiffEncoderSettings();
+                                        tiffEncoderSettings.TiffCompression = TiffCompression.Group4;
+                                        tiffEncoderSettings.JpegQuality = deviceSettings.JpegQuality;
+                                        tiffEncoderSettings.TiffMultiPage = true;
+                                        imageEncoderSettings = tiffEncoderSettings;
                                     }
                                     else
                                     {
@@ -202,27 +202,27 @@ namespace TSScanEngine3
 
                                             scannedCopiesCount++;  // Issue with driver and jpg format: multi-page driver may be requesting the same page form the API
 
-                                            TwainJpegEncoderSettings imageEncoderSettings1 = new TwainJpegEncoderSettings();
-                                            imageEncoderSettings1.JpegQuality = deviceSettings.JpegQuality;
-                                            imageEncoderSettings = imageEncoderSettings1;
+                                            TwainJpegEncoderSettings jpegEncoderSettings = new TwainJpegEncoderSettings();
+                                            jpegEncoderSettings.JpegQuality = deviceSettings.JpegQuality;
+                                            imageEncoderSettings = jpegEncoderSettings;
                                         }
                                         else if (deviceSettings.DataSourceCompression.Equals("JPG(in TIFF)"))
                                         {
                                             fileFormat = "tif";
-                                            TwainTiffEncoderSettings imageEncoderSettings1 = new TwainTiffEncoderSettings();
-                                            imageEncoderSettings1.JpegQuality = deviceSettings.JpegQuality;
-                                            imageEncoderSettings1.TiffCompression = TiffCompression.JpegYCbCr;
-                                            imageEncoderSettings1.TiffMultiPage = true;
-                                            imageEncoderSettings = imageEncoderSettings1;
+                                            TwainTiffEncoderSettings tiffEncoderSettings = new TwainTiffEncoderSettings();
+                                            tiffEncoderSettings.JpegQuality = deviceSettings.JpegQuality;
+                                            tiffEncoderSettings.TiffCompression = TiffCompression.JpegYCbCr;
+                                            tiffEncoderSettings.TiffMultiPage = true;
+                                            imageEncoderSettings = tiffEncoderSettings;
                                         }
                                         else if (deviceSettings.DataSourceCompression.Equals("NONE"))
                                         {
                                             fileFormat = "tif";
-                                            TwainTiffEncoderSettings imageEncoderSettings1 = new TwainTiffEncoderSettings();
-                                            imageEncoderSettings1.JpegQuality = deviceSettings.JpegQuality;
-                                            imageEncoderSettings1.TiffCompression = TiffCompression.Lzw;
-                                            imageEncoderSettings1.TiffMultiPage = true;
-                                            imageEncoderSettings = imageEncoderSettings1;
+                                            TwainTiffEncoderSettings tiffEncoderSettings = new TwainTiffEncoderSettings();
+                                            tiffEncoderSettings.JpegQuality = deviceSettings.JpegQuality;
+                                            tiffEncoderSettings.TiffCompression = TiffCompression.Lzw;
+                                            tiffEncoderSettings.TiffMultiPage = true;
+                                            imageEncoderSettings = tiffEncoderSettings;
                                         }
                                     }
                                     DaldeRex.TWLog.Instance.Debug("Engine 3 -> ImageAcquired -> fileFormat: " + fileFormat, DaldeRex.LogLevel.INFO, true);
@@ -235,9 +235,9 @@ namespace TSScanEngine3
                                     {
                                         scannedCopiesCount++; // Issue with driver and jpg format: multi-page driver may be requesting the same page form the API
 
-                                        TwainJpegEncoderSettings imageEncoderSettings1 = new TwainJpegEncoderSettings();
-                                        imageEncoderSettings1.JpegQuality = deviceSettings.JpegQuality;
-                                        imageEncoderSettings = imageEncoderSettings1;
+                                        TwainJpegEncoderSettings jpegEncoderSettings = new TwainJpegEncoderSettings();
+                                        jpegEncoderSettings.JpegQuality = deviceSettings.JpegQuality;
+                                        imageEncoderSettings = jpegEncoderSettings;
                                         DaldeRex.TWLog.Instance.Debug("Engine 3 -> ImageAcquired -> using jpeg encoder", DaldeRex.LogLevel.INFO, true);
                                     }
                                     else if ((deviceSettings.Format.Equals("tif") || deviceSettings.Format.Equals("pdf")) && currentDevice.AcquiredImage.ImageInfo.PixelType == PixelType.BlackAndWhite)
@@ -256,11 +256,11 @@ namespace TSScanEngine3
                                         else
                                         {
                                             //TIF - ccitt4 compression
-                                            TwainTiffEncoderSettings imageEncoderSettings1 = new TwainTiffEncoderSettings();
-                                            imageEncoderSettings1.TiffCompression = TiffCompression.Group4;
-                                            imageEncoderSettings1.TiffMultiPage = true;
-                                            imageEncoderSettings1.JpegQuality = deviceSettings.JpegQuality;
-                                            imageEncoderSettings = imageEncoderSettings1;
+                                            TwainTiffEncoderSettings tiffEncoderSettings = new TwainTiffEncoderSettings();
+                                            tiffEncoderSettings.TiffCompression = TiffCompression.Group4;
+                                            tiffEncoderSettings.TiffMultiPage = true;
+                                            tiffEncoderSettings.JpegQuality = deviceSettings.JpegQuality;
+                                            imageEncoderSettings = tiffEncoderSettings;
                                             DaldeRex.TWLog.Instance.Debug("Engine 3 -> ImageAcquired -> using tif encoder", DaldeRex.LogLevel.INFO, true);
                                         }
                                     }
@@ -276,12 +276,12 @@ namespace TSScanEngine3
                                     }
                                     else if (deviceSettings.Format.Equals("tif"))
                                     {
-                                        TwainTiffEncoderSettings imageEncoderSettings1 = new TwainTiffEncoderSettings();
-                                        imageEncoderSettings1.TiffCompression = deviceSettings.GetTiffCompression();
-                                        imageEncoderSettings1.TiffMultiPage = true;
-                                        imageEncoderSettings1.JpegQuality = deviceSettings.JpegQuality;
-                                        imageEncoderSettings = imageEncoderSettings1;
-                                        DaldeRex.TWLog.Instance.Debug("Engine 3 -> ImageAcquired -> using tif encoder (1) -> " + imageEncoderSettings1.TiffCompression, DaldeRex.LogLevel.INFO, true);
+                                        TwainTiffEncoderSettings tiffEncoderSettings = new TwainTiffEncoderSettings();
+                                        tiffEncoderSettings.TiffCompression = deviceSettings.GetTiffCompression();
+                                        tiffEncoderSettings.TiffMultiPage = true;
+                                        tiffEncoderSettings.JpegQuality = deviceSettings.JpegQuality;
+                                        imageEncoderSettings = tiffEncoderSettings;
+                                        DaldeRex.TWLog.Instance.Debug("Engine 3 -> ImageAcquired -> using tif encoder (1) -> " + tiffEncoderSettings.TiffCompression, DaldeRex.LogLevel.INFO, true);
                                     }
                                 }
 
@@ -434,10 +434,10 @@ namespace TSScanEngine3
                 deviceManager = new DeviceManager();
                 deviceManager.Open();
 
-                DeviceCollection devives = deviceManager.Devices;
-                for (int i = 0; i < devives.Count; i++)
+                DeviceCollection devices = deviceManager.Devices;
+                for (int i = 0; i < devices.Count; i++)
                 {
-                    scannerList.Add(devives[i].Info.ProductName);
+                    scannerList.Add(devices[i].Info.ProductName);
                 }
                 #endregion
             }

@@ -173,11 +173,11 @@ namespace TwainConsoleDemo
 
             string pagesize = ini.IniReadValue("scanoptions", "size", "");
 
-            // ChechPagesize must run first. It sets _PSize from the enum names, then
-            // EZChechPagesize maps the same text to a numeric page code. Both can set
+            // CheckPagesize must run first. It sets _PSize from the enum names, then
+            // EZCheckPagesize maps the same text to a numeric page code. Both can set
             // papersizesetup.
-            ChechPagesize(pagesize);
-            _EZPageSize = EZChechPagesize(pagesize);
+            CheckPagesize(pagesize);
+            _EZPageSize = EZCheckPagesize(pagesize);
             _RawPageSizeName = pagesize;
             string PDFcompression = ini.IniReadValue("scanoptions", "PDFCompression", "");
             _PDFcompression = PDFcompression;
@@ -414,13 +414,13 @@ namespace TwainConsoleDemo
         /// "Auto Crop" stop at the first pass. Unknown text leaves _PSize at USLetter and
         /// papersizesetup unchanged.
         /// </summary>
-        private void ChechPagesize(string pagesize)
+        private void CheckPagesize(string pagesize)
         {
-            foreach (PageSize tmpvar in Enum.GetValues(typeof(PageSize)))
+            foreach (PageSize pageSizeValue in Enum.GetValues(typeof(PageSize)))
             {
                 if (pagesize == "Automatic") { papersizesetup = false; break; }
                 else if (pagesize == "Auto Crop") { papersizesetup = false; _AutoCrop = true; break; }
-                else if (pagesize == tmpvar.ToString()) { _PSize = tmpvar; papersizesetup = true; break; }
+                else if (pagesize == pageSizeValue.ToString()) { _PSize = pageSizeValue; papersizesetup = true; break; }
             }
         }
 
@@ -428,7 +428,7 @@ namespace TwainConsoleDemo
         /// Returns a numeric page code for the upper-case names listed. Any other text, including
         /// "Automatic", "Auto Crop" and empty, returns 0.
         /// </summary>
-        private int EZChechPagesize(string pagesize)
+        private int EZCheckPagesize(string pagesize)
         {
             if(pagesize == "Automatic"){papersizesetup = false;}
             else if (pagesize == "Auto Crop") { papersizesetup = false; _AutoCrop = true;}
